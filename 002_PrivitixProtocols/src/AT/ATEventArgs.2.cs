@@ -85,11 +85,22 @@ namespace Privitix.Protocols.AT
 		/// Internal, unexpected error occured. Please save the logs and contact customer support
 		/// to help us identify this error.
 		/// </summary>
-		SystemException
+		SystemException,
+		/// <summary>
+		/// Unable to open the serial port.
+		/// </summary>
+		UnableToOpenStream,
+		/// <summary>
+		/// Unable to close the serial port.
+		/// </summary>
+		UnableToCloseStream,
+		/// <summary>
+		/// Reading from the serial port failed.
+		/// </summary>
+		FailedToReadFromStream,
+		/// <summary>
+		/// Writing to the serial port failed.
+		/// </summary>
+		FailedToWriteToStream
 	}
-
-	/// <summary>
-	///  ATEventHandler delegate
-	/// </summary>
-	public delegate void ATEventHandler(object sender, ATEventArgs e);
 }

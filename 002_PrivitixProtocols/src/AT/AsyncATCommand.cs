@@ -100,7 +100,7 @@ namespace Privitix.Protocols.AT
             // ArgumentNullException, not ATException.
             if (m_serialPort == null)
             {
-                throw new ArgumentNullException(SMSTextMessages.ErrorNoSerialStream);
+                throw new ArgumentNullException(SMSTextMessages.ErrorNullStream);
             }
             try
             {
@@ -152,7 +152,7 @@ namespace Privitix.Protocols.AT
             }
             catch (Exception exc)
             {
-                throw new ATException(ATErrorCodeType.UnableToCloseStream, SMSTextMessages.ErrorUnableToDisconnect, exc);
+                throw new ATException(ATErrorCodeType.UnableToCloseStream, SMSTextMessages.ErrorUnableToDisConnect, exc);
             }
         }
 
@@ -305,7 +305,7 @@ namespace Privitix.Protocols.AT
                 {
                     // Any other read failure is wrapped as FailedToReadFromStream with the cause
                     // kept as inner exception.
-                    throw new ATException(ATErrorCodeType.FailedToReadFromStream, SMSTextMessages.ErrorReadUnexpected, exc);
+                    throw new ATException(ATErrorCodeType.FailedToReadFromStream, ATTextMessages.ErrorReadUnexpected, exc);
                 }
             }
             else
@@ -339,7 +339,7 @@ namespace Privitix.Protocols.AT
                 catch (Exception)
                 {
                     // The original exception is not kept as inner exception here.
-                    throw new ATException(ATErrorCodeType.FailedToWriteToStream, SMSTextMessages.ErrorWriteUnexpected);
+                    throw new ATException(ATErrorCodeType.FailedToWriteToStream, ATTextMessages.ErrorWriteUnexpected);
                 }
             }
             else

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Privitix.Protocols.AT;
+using Privitix.Stubs;
+using Xunit;
+
+namespace Privitix.Protocols.Tests
+{
+	public class ATTransporterTests
+	{
+		[Fact]
+		public void ExecuteATReturnsTheReply()
+		{
+			ATTransporter at = new ATTransporter();
+			at.Connect(Phone.Open(new PhoneStandIn(0, false)));
+
+			string reply = string.Concat(at.ExecuteAT("AT+CMGF=?"));
+			at.Disconnect();
+
+			Assert.Equal("AT+CMGF=?\r\n\r\n+CMGF: (0,1)\r\n\r\nOK\r\n", reply);
+		}
+
+		[Fact]
+		public void ExecuteATAsyncRaisesLineAndCompletedEvents()
+		{
+			ATTransporter at = new ATTransporter();
+			at.Connect(Phone.Open(new PhoneStandIn(0, false)));
+			List<string> lines = new List<string>();
+			string[] result = null;
+			ManualResetEvent completed = new ManualResetEvent(false);
+			at.ExecuteATLineCompleted += delegate(object sender, ATEventArgs e) { lines.Add(e.Result); };
+			at.ExecuteATCompleted += delegate(object sender, ATEventArgs e)
+			{
+				result = e.ResultArray;
+				completed.Set();
+			};
+
+			at.ExecuteATAsync("AT+CPMS?");
+
+			Assert.True(completed.WaitOne(10000));
+			Assert.Equal(string.Concat(lines), string.Concat(result));
+			Assert.EndsWith("\r\nOK\r\n", string.Concat(result));
+			Assert.Contains("+CPMS: \"ME\",0,30", string.Concat(result));
+		}
+
+		[Fact]
+		public void ExecuteATBeforeConnectThrowsNoConnection()
+		{
+			ATException ex = Assert.Throws<ATException>(() => new ATTransporter().ExecuteAT("AT"));
+
+			Assert.Equal(ATErrorCodeType.NoConnection, ex.ErrorCode);
+		}
+
+		[Fact]
+		public void ExecuteATOnASilentPhoneThrowsReadTimeout()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Silent = true;
+			ATTransporter at = new ATTransporter();
+			at.Connect(Phone.Open(phone));
+
+			ATException ex = Assert.Throws<ATException>(() => at.ExecuteAT("AT"));
+
+			Assert.Equal(ATErrorCodeType.ReadTimeout, ex.ErrorCode);
+		}
+	}
+}
