@@ -45,6 +45,57 @@ namespace Privitix.Protocols.Tests
 		}
 
 		[Fact]
+		public void CallsWhileACommandRunsAreRejectedAndLeaveItAlone()
+		{
+			ATTransporter at = new ATTransporter();
+			at.Connect(Phone.Open(new PhoneStandIn(0, false)));
+			List<ATErrorCodeType> rejected = new List<ATErrorCodeType>();
+			string[] result = null;
+			ManualResetEvent completed = new ManualResetEvent(false);
+			at.ExecuteATLineCompleted += delegate
+			{
+				Action[] calls = { () => at.ExecuteAT("AT"), () => at.ExecuteATAsync("AT") };
+				foreach (Action call in calls)
+				{
+					rejected.Add(Assert.Throws<ATException>(call).ErrorCode);
+				}
+			};
+			at.ExecuteATCompleted += delegate(object sender, ATEventArgs e)
+			{
+				result = e.ResultArray;
+				completed.Set();
+			};
+
+			at.ExecuteATAsync("AT+CMGF=?");
+
+			Assert.True(completed.WaitOne(10000));
+			Assert.Equal("AT+CMGF=?\r\n\r\n+CMGF: (0,1)\r\n\r\nOK\r\n", string.Concat(result));
+			Assert.NotEmpty(rejected);
+			Assert.All(rejected, code => Assert.Equal(ATErrorCodeType.NotCompleted, code));
+		}
+
+		[Fact]
+		public void ExecuteATSkipsLeadingNulCharacters()
+		{
+			ATTransporter at = new ATTransporter();
+			at.Connect(Phone.Open(new PhoneStandIn(0, false)));
+
+			Assert.Equal("AT\r\n\r\nOK\r\n", string.Concat(at.ExecuteAT("\0\0AT")));
+		}
+
+		[Fact]
+		public void ExecuteATCancelledFromAnotherThreadReturnsNull()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Silent = true;
+			ATTransporter at = new ATTransporter();
+			at.Connect(Phone.Open(phone));
+			new Thread(delegate() { Thread.Sleep(500); at.Cancel(); }).Start();
+
+			Assert.Null(at.ExecuteAT("AT"));
+		}
+
+		[Fact]
 		public void ExecuteATBeforeConnectThrowsNoConnection()
 		{
 			ATException ex = Assert.Throws<ATException>(() => new ATTransporter().ExecuteAT("AT"));

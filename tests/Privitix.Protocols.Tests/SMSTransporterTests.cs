@@ -170,6 +170,55 @@ namespace Privitix.Protocols.Tests
 		}
 
 		[Fact]
+		public void ReadMessageKeepsTheLastCharacterOfEightSeptets()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Deliver("+46701234567", "Hellowor", Phone.Date);
+
+			Assert.Equal("Hellowor", Phone.Connect(phone).ReadMessage(1).TextMessage);
+		}
+
+		[Fact]
+		public void SendSMSAsyncOnATextOnlyPhoneCompletes()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, true);
+			SMSTransporter sms = Phone.Connect(phone);
+			ManualResetEvent completed = new ManualResetEvent(false);
+			sms.SMSMessageCompleted += delegate { completed.Set(); };
+
+			sms.SendSMSAsync(new SMSMessage("Async text", new PhoneNumber("+46701234567")));
+
+			Assert.True(completed.WaitOne(10000));
+			Assert.Equal("+46701234567", phone.Sent[0].Number);
+			Assert.Equal("Async text", phone.Sent[0].Text);
+		}
+
+		[Fact]
+		public void ReadMessageWorksAfterACancelledReadMessageAsync()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Deliver("+46701234567", "After cancel", Phone.Date);
+			phone.Silent = true;
+			SMSTransporter sms = Phone.Connect(phone);
+			sms.ReadMessageAsync(1);
+
+			sms.Cancel();
+			sms.Disconnect();
+			phone.Silent = false;
+			sms.Connect(Phone.Open(phone));
+
+			Assert.Equal("After cancel", sms.ReadMessage(1).TextMessage);
+		}
+
+		[Fact]
+		public void InvalidPhoneNumberIsNamedInTheMessage()
+		{
+			ArgumentException ex = Assert.Throws<ArgumentException>(() => new PhoneNumber("12-34"));
+
+			Assert.Contains("12-34", ex.Message);
+		}
+
+		[Fact]
 		public void ReadMessageRejectsIndexZero()
 		{
 			SMSTransporter sms = Phone.Connect(new PhoneStandIn(0, false));

@@ -247,18 +247,14 @@ namespace Privitix.Protocols.AT
 		/// </summary>
 		public string[] ExecuteAT(string commandString)
 		{
-			// Reset before the busy check, so a rejected call still wipes the results of the call
-			// in progress.
-			m_listResult.Clear();
-			m_timeOutRead = false;
-			m_timeOutWrite = false;
-
-
 			// An empty commandString passes this check, but AddEnd may alter it; the final else
 			// branch returns null.
 			if(m_steamCurrent != null && commandString != null && m_inOperation == false)
 			{
 				m_inOperation = true;
+				m_listResult.Clear();
+				m_timeOutRead = false;
+				m_timeOutWrite = false;
 
 				m_strATCommand = Privitix.Protocols.SMS.StringParser.AddEnd(commandString);
 
@@ -280,11 +276,13 @@ namespace Privitix.Protocols.AT
 				}
 				catch(Exception e)
 				{
+					// A timer that closed the stream makes Write throw, and these flags tell that
+					// timeout apart from a real stream error. The abort flag is read before the
+					// busy flag is cleared, since clearing it also clears the abort flag.
+					bool blAborted = m_blAborted;
 					m_inOperation = false;
 
-					// A timer that closed the stream makes Write throw, and these flags tell that
-					// timeout apart from a real stream error.
-					if(m_blAborted == true)
+					if(blAborted == true)
 					{
 						return null;
 					}
@@ -366,9 +364,10 @@ namespace Privitix.Protocols.AT
 						}
 						catch(Exception e)
 						{
+							bool blAborted = m_blAborted;
 							m_inOperation = false;
 					
-							if(m_blAborted == true)
+							if(blAborted == true)
 							{
 								return null;
 							}
@@ -452,11 +451,9 @@ namespace Privitix.Protocols.AT
 			}
 			else
 			{
-				// When busy, this also clears the busy flag of the operation still running, so a
-				// third call would be allowed to start.
+				// When busy, the operation still running keeps its busy flag.
 				if(m_inOperation == true)
 				{
-					m_inOperation = false;
 					throw(new ATException(ATErrorCodeType.NotCompleted, ATTextMessages.ErrorNotCompleted));
 				}
 				else if(m_steamCurrent == null)
@@ -483,15 +480,14 @@ namespace Privitix.Protocols.AT
 		/// </summary>
 		public void ExecuteATAsync(string commandString)
 		{
-			m_listResult.Clear();
-			m_timeOutRead = false;
-			m_timeOutWrite = false;
-
 			if(m_steamCurrent != null && commandString != null && m_inOperation == false)
 			{
 				try
 				{
 					m_inOperation = true;
+					m_listResult.Clear();
+					m_timeOutRead = false;
+					m_timeOutWrite = false;
 
 					m_strATCommand = Privitix.Protocols.SMS.StringParser.AddEnd(commandString);
 
@@ -519,7 +515,6 @@ namespace Privitix.Protocols.AT
 			{
 				if(m_inOperation == true)
 				{
-					m_inOperation = false;
 					throw(new ATException(ATErrorCodeType.NotCompleted, ATTextMessages.ErrorNotCompleted));
 				}
 				else if(m_steamCurrent == null)

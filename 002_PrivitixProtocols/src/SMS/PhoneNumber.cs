@@ -35,9 +35,6 @@ namespace Privitix.Protocols.SMS
 				}
 				catch(Exception)
 				{
-                    // Cleared before formatting, so the error text never includes the rejected
-                    // input.
-                    phoneNumber = "";
 					throw(new ArgumentException(String.Format(SMSTextMessages.ErrorInvalidNumber, phoneNumber)));
 				}
 			}

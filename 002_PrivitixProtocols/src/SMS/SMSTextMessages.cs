@@ -29,8 +29,7 @@ namespace Privitix.Protocols.SMS
 		internal static string ErrrorTextModeNotSupported = "Text mode not supported on this device. Try binary mode.";
 		internal static string ErrorTextBinary = "This device does not support text mode or binary mode.";
 		/// <summary>
-		/// Shown when a second call arrives while one is still running. The calls that raise it
-		/// also clear the busy flag of the running operation.
+		/// Shown when a second call arrives while one is still running.
 		/// </summary>
 		internal static string ErrorNotCompleted = "An operation is started but has not completed. For example, a ReadSMSAsyncis called but the SMSReadMessageCompleted event handler has not been called before a newReadSMSAsync is called.";
 		internal static string ErrorInvalidNumber = "The phone number is invalid. Use numbers only. (Except beginning +): {0}";

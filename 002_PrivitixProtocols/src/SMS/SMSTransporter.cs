@@ -247,13 +247,14 @@ namespace Privitix.Protocols.SMS
 		{
 			// The flag is checked by the asynchronous handlers and by ReadMessage; the one-second
 			// pause gives a running step time to see it before the transport is cancelled and the
-			// flag cleared.
+			// flags cleared, since a cancelled operation's handlers do not run.
 			m_blAborted = true;
 			Thread.Sleep(1000);
 			if(m_inOperation && m_ATTrans != null)
 			{
 				m_ATTrans.Cancel();
 			}
+			m_inOperation = false;
 			m_blAborted = false;
 		}
 
@@ -2032,7 +2033,10 @@ namespace Privitix.Protocols.SMS
 			int Octets = (2 * (UDL - UDL/8));
 
 			string prevalentMessage = strPDU.Substring(0, Octets);
-			prevalentMessage = m_7bitTo8bitOctet(prevalentMessage, 8);
+			// With UDL a multiple of 8 the last octet holds a whole septet in its top bits; the
+			// decoder reaches it only from a following octet, so a zero octet is added and the
+			// text cut back to UDL.
+			prevalentMessage = m_7bitTo8bitOctet(prevalentMessage + (UDL % 8 == 0 ? "00" : ""), 8).Substring(0, UDL);
 	
 			SMSMessage message = null;
 			try
@@ -2739,7 +2743,7 @@ namespace Privitix.Protocols.SMS
 
 			// A successful mode reply starts the PDU path: AT+CSMS=0, then AT+CMGS with the octet
 			// count, then the PDU ended by Ctrl-Z.
-			if(index != -1 && index1 == -1 && !m_blBinaryMode)
+			if(m_intCompleteCount == 1 && index != -1 && index1 == -1 && !m_blBinaryMode)
 			{
 				m_blBinaryMode = true;
 
@@ -2762,8 +2766,8 @@ namespace Privitix.Protocols.SMS
 				SMSMessage message = m_SMSMessage;
 
 				m_qCmd = new Queue();
-				m_qCmd.Enqueue(message.TextMessage + ((char)(int)26).ToString());
 				m_qCmd.Enqueue("AT+CMGS=\"" + message.Number.ToString() + "\",129");
+				m_qCmd.Enqueue(message.TextMessage + ((char)(int)26).ToString());
 				m_ATTrans.ExecuteATAsync("AT+CMGF=1");
 			}
 			else if(m_qCmd != null && index1 == -1 && m_qCmd.Count > 0)
@@ -2790,7 +2794,7 @@ namespace Privitix.Protocols.SMS
 				OnSMSMessageCompleted();
 				m_inOperation = false;
 			}
-			else if(m_intCompleteCount == 5 && !m_blBinaryMode)
+			else if(m_intCompleteCount == 4 && !m_blBinaryMode)
 			{
 				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.ExecuteCompleted);
 				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);

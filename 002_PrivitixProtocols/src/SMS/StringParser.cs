@@ -67,10 +67,9 @@ namespace Privitix.Protocols.SMS
 		{
 			if(noEndString == null)
 			  throw new ArgumentNullException(SMSTextMessages.ErrorNullArgument);
-  		int length = noEndString.Length;
-			// Length is taken before the leading '\0' characters are trimmed, so after trimming it
-			// can exceed the string and the index below can throw IndexOutOfRangeException.
+			// Leading '\0' characters are trimmed before the length is taken.
 			noEndString = noEndString.TrimStart(new char[]{'\0'});
+  		int length = noEndString.Length;
 
 			// Strings of two characters or fewer always get "\r\n" appended, so "\r\n" itself
 			// becomes "\r\n\r\n".
