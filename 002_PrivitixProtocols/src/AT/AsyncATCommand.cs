@@ -64,6 +64,13 @@ namespace Privitix.Protocols.AT
             set { m_strippedLength = value; }
         }
 
+        /// <summary>The serial port that ConnectATCommand opens.</summary>
+        public System.IO.Ports.SerialPort SerialPort
+        {
+            get { return m_serialPort; }
+            set { m_serialPort = value; }
+        }
+
         /// <summary>
         /// Set to true if OutputDataString / InputDataString should be logged.
         /// </summary>
@@ -89,6 +96,15 @@ namespace Privitix.Protocols.AT
             {
                 // Null is stored as an empty string, so the getter never returns null.
                 m_dataStringLogPath = value == null ? "" : value;
+            }
+        }
+
+        /// <summary>Appends data to the file at DataStringLogPath when LogData is set.</summary>
+        private void m_logDataString(string data)
+        {
+            if (m_logData)
+            {
+                System.IO.File.AppendAllText(m_dataStringLogPath, data);
             }
         }
 
@@ -287,6 +303,7 @@ namespace Privitix.Protocols.AT
                         {
                             resultBuffer[i] = readBuffer[i];
                         }
+                        m_logDataString(Encoding.ASCII.GetString(resultBuffer));
                         // A zero-byte read skips the callback entirely.
                         if (callback != null)
                         {
@@ -334,6 +351,7 @@ namespace Privitix.Protocols.AT
                         strCmd = strCmd.Substring(0, m_serialPort.WriteBufferSize);
                     }
                     m_serialPort.Write(strCmd);
+                    m_logDataString(strCmd);
                     return strCmd.Length;
                 }
                 catch (Exception)
