@@ -201,13 +201,6 @@ namespace Privitix.Protocols.Obex
                 packetWriter.Write(data);
                 m_iSize += data.Length + 1;
             }
-            if (m_HeaderList.ContainsKey(Header.LENGTH))
-            {
-                Byte[] data = (Byte[])m_HeaderList[Header.LENGTH];
-                packetWriter.Write((Byte)Header.LENGTH);
-                packetWriter.Write(data);
-                m_iSize += data.Length + 1;
-            }
             if (m_HeaderList.ContainsKey(Header.BODY))
             {
                 Byte[] data = (Byte[])m_HeaderList[Header.BODY];
