@@ -104,16 +104,28 @@ namespace Privitix.Protocols.Tests
 		}
 
 		[Fact]
-		public void ExecuteATOnASilentPhoneThrowsReadTimeout()
+		public void ASilentPhoneGivesReadTimeout()
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
 			phone.Silent = true;
 			ATTransporter at = new ATTransporter();
 			at.Connect(Phone.Open(phone));
+			ATTransporter atAsync = new ATTransporter();
+			atAsync.Connect(Phone.Open(phone));
+			ATErrorEventArgs error = null;
+			ManualResetEvent failed = new ManualResetEvent(false);
+			atAsync.ExecuteATError += delegate(object sender, ATEventArgs e)
+			{
+				error = (ATErrorEventArgs)e;
+				failed.Set();
+			};
 
+			atAsync.ExecuteATAsync("AT");
 			ATException ex = Assert.Throws<ATException>(() => at.ExecuteAT("AT"));
 
 			Assert.Equal(ATErrorCodeType.ReadTimeout, ex.ErrorCode);
+			Assert.True(failed.WaitOne(5000));
+			Assert.Equal(ATErrorCodeType.ReadTimeout, error.ErrorCode);
 		}
 	}
 }
