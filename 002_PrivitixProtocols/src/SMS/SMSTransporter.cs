@@ -2741,8 +2741,8 @@ namespace Privitix.Protocols.SMS
 			int index1 = str.IndexOf("ERROR");
 			string strCmd = "";
 
-			// A successful mode reply starts the PDU path: AT+CSMS=0, then AT+CMGS with the octet
-			// count, then the PDU ended by Ctrl-Z.
+			// A successful reply to the first mode command starts the PDU path: AT+CSMS=0, then
+			// AT+CMGS with the octet count, then the PDU ended by Ctrl-Z.
 			if(m_intCompleteCount == 1 && index != -1 && index1 == -1 && !m_blBinaryMode)
 			{
 				m_blBinaryMode = true;
