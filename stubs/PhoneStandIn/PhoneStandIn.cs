@@ -251,7 +251,8 @@ namespace Privitix.Stubs
 			{
 				return "\"" + (message.Read ? "REC READ" : "REC UNREAD") + "\",\"" + message.Number + "\",,\"" + message.Date.ToString("yy/MM/dd,HH:mm:ss") + "+00\"";
 			}
-			return (message.Read ? "1" : "0") + ",," + (m_deliverPdu(message).Length / 2 - 1 - m_hexToInt(m_deliverPdu(message), 0));
+			string pdu = m_deliverPdu(message);
+			return (message.Read ? "1" : "0") + ",," + (pdu.Length / 2 - 1 - m_hexToInt(pdu, 0));
 		}
 
 		/// <summary>The text line (GSM codes) or the SMS-DELIVER PDU line of a stored message.</summary>
