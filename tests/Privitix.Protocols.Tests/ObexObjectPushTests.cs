@@ -62,7 +62,7 @@ namespace Privitix.Protocols.Tests
 		public void Dispose()
 		{
 			m_client.Client.Close();
-			if (!m_process.HasExited)
+			if (!m_process.WaitForExit(10000))
 			{
 				m_process.Kill();
 			}

@@ -62,7 +62,14 @@ namespace Privitix.Protocols.Tests
 			}
 			finally
 			{
-				socat.Kill();
+				try
+				{
+					socat.Kill();
+				}
+				catch (System.ComponentModel.Win32Exception)
+				{
+					// socat ends by itself once the port is closed.
+				}
 				File.Delete(log);
 			}
 		}
