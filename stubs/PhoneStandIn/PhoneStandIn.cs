@@ -219,7 +219,7 @@ namespace Privitix.Stubs
 					StringBuilder list = new StringBuilder("\r\n");
 					foreach (KeyValuePair<int, StoredMessage> entry in m_store)
 					{
-						list.Append("+CMGL: " + entry.Key + "," + m_header(entry.Value, textMode) + "\r\n" + m_body(entry.Value, textMode) + "\r\n");
+						list.Append("+CMGL: " + entry.Key + "," + m_entry(entry.Value, textMode) + "\r\n");
 					}
 					return list.ToString() + ok;
 				}
@@ -231,7 +231,7 @@ namespace Privitix.Stubs
 					{
 						return "\r\n+CMS ERROR: 321\r\n";
 					}
-					string reply = "\r\n+CMGR: " + m_header(message, textMode) + "\r\n" + m_body(message, textMode) + "\r\n" + ok;
+					string reply = "\r\n+CMGR: " + m_entry(message, textMode) + "\r\n" + ok;
 					message.Read = true;
 					return reply;
 				}
@@ -244,26 +244,25 @@ namespace Privitix.Stubs
 			}
 		}
 
-		/// <summary>The fields after "+CMGR: " or "+CMGL: index," for a stored message.</summary>
-		private static string m_header(StoredMessage message, bool textMode)
+		/// <summary>
+		/// The fields after "+CMGR: " or "+CMGL: index," for a stored message, then its text line
+		/// (GSM codes) or its SMS-DELIVER PDU line.
+		/// </summary>
+		private static string m_entry(StoredMessage message, bool textMode)
 		{
 			if (textMode)
 			{
-				return "\"" + (message.Read ? "REC READ" : "REC UNREAD") + "\",\"" + message.Number + "\",,\"" + message.Date.ToString("yy/MM/dd,HH:mm:ss") + "+00\"";
+				return "\"" + (message.Read ? "REC READ" : "REC UNREAD") + "\",\"" + message.Number + "\",,\"" + message.Date.ToString("yy/MM/dd,HH:mm:ss") + "+00\"\r\n" + m_septets(message.Text);
 			}
 			string pdu = m_deliverPdu(message);
-			return (message.Read ? "1" : "0") + ",," + (pdu.Length / 2 - 1 - m_hexToInt(pdu, 0));
+			return (message.Read ? "1" : "0") + ",," + (pdu.Length / 2 - 1 - m_hexToInt(pdu, 0)) + "\r\n" + pdu;
 		}
 
-		/// <summary>The text line (GSM codes) or the SMS-DELIVER PDU line of a stored message.</summary>
-		private static string m_body(StoredMessage message, bool textMode)
+		/// <summary>The GSM 7-bit codes of a text, one character each.</summary>
+		private static string m_septets(string text)
 		{
-			if (!textMode)
-			{
-				return m_deliverPdu(message);
-			}
 			StringBuilder codes = new StringBuilder();
-			foreach (char c in message.Text)
+			foreach (char c in text)
 			{
 				codes.Append((char)m_gsmAlphabet.IndexOf(c));
 			}
@@ -322,12 +321,7 @@ namespace Privitix.Stubs
 			pdu.Append(number.Length.ToString("X2") + (message.Number.StartsWith("+") ? "91" : "81") + m_semiOctets(number));
 			pdu.Append("0000");
 			pdu.Append(m_semiOctets(message.Date.ToString("yyMMddHHmmss") + "00"));
-			StringBuilder septets = new StringBuilder();
-			foreach (char c in message.Text)
-			{
-				septets.Append((char)m_gsmAlphabet.IndexOf(c));
-			}
-			pdu.Append(septets.Length.ToString("X2") + m_pack(septets.ToString()));
+			pdu.Append(message.Text.Length.ToString("X2") + m_pack(m_septets(message.Text)));
 			return pdu.ToString();
 		}
 
