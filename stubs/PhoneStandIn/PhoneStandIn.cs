@@ -54,6 +54,12 @@ namespace Privitix.Stubs
 		/// <summary>When true, the phone reads commands and answers nothing, not even the echo.</summary>
 		public bool Silent { get; set; }
 
+		/// <summary>When set, a command that starts with it gets no answer, not even the echo.</summary>
+		public string SilentTo { get; set; }
+
+		/// <summary>The time zone field written after a text-mode timestamp (0 writes +00).</summary>
+		public int TimeZone { get; set; }
+
 		/// <summary>Each message given to AT+CMGS, as decoded by the phone.</summary>
 		public List<StoredMessage> Sent
 		{
@@ -131,7 +137,7 @@ namespace Privitix.Stubs
 						}
 						string command = line.ToString().TrimStart('\n');
 						line.Length = 0;
-						if (!command.StartsWith("AT", StringComparison.OrdinalIgnoreCase))
+						if (!command.StartsWith("AT", StringComparison.OrdinalIgnoreCase) || (SilentTo != null && command.StartsWith(SilentTo)))
 						{
 							continue;
 						}
@@ -248,11 +254,11 @@ namespace Privitix.Stubs
 		/// The fields after "+CMGR: " or "+CMGL: index," for a stored message, then its text line
 		/// (GSM codes) or its SMS-DELIVER PDU line.
 		/// </summary>
-		private static string m_entry(StoredMessage message, bool textMode)
+		private string m_entry(StoredMessage message, bool textMode)
 		{
 			if (textMode)
 			{
-				return "\"" + (message.Read ? "REC READ" : "REC UNREAD") + "\",\"" + message.Number + "\",,\"" + message.Date.ToString("yy/MM/dd,HH:mm:ss") + "+00\"\r\n" + m_septets(message.Text);
+				return "\"" + (message.Read ? "REC READ" : "REC UNREAD") + "\",\"" + message.Number + "\",,\"" + message.Date.ToString("yy/MM/dd,HH:mm:ss") + "+" + TimeZone.ToString("00") + "\"\r\n" + m_septets(message.Text);
 			}
 			string pdu = m_deliverPdu(message);
 			return (message.Read ? "1" : "0") + ",," + (pdu.Length / 2 - 1 - m_hexToInt(pdu, 0)) + "\r\n" + pdu;

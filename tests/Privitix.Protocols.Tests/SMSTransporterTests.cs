@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Privitix.Protocols.SMS;
 using Privitix.Stubs;
 using Xunit;
@@ -22,6 +23,27 @@ namespace Privitix.Protocols.Tests
 			SMSTransporter sms = new SMSTransporter();
 			sms.Connect(Open(phone));
 			return sms;
+		}
+	}
+
+	/// <summary>A connection whose failing read waits before it throws, as a slow reader thread would.</summary>
+	internal sealed class SlowFailingStream : NetworkStream
+	{
+		internal SlowFailingStream(PhoneStandIn phone) : base(new TcpClient("127.0.0.1", phone.Port).Client, true)
+		{
+		}
+
+		public override int Read(byte[] buffer, int offset, int size)
+		{
+			try
+			{
+				return base.Read(buffer, offset, size);
+			}
+			catch (Exception)
+			{
+				Thread.Sleep(500);
+				throw;
+			}
 		}
 	}
 
@@ -208,6 +230,38 @@ namespace Privitix.Protocols.Tests
 			sms.Connect(Phone.Open(phone));
 
 			Assert.Equal("After cancel", sms.ReadMessage(1).TextMessage);
+		}
+
+		[Fact]
+		public async Task ReadMessageCancelledFromAnotherThreadGivesNull()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Deliver("+46701234567", "After cancel", Phone.Date);
+			phone.SilentTo = "AT+CMGR=";
+			SMSTransporter sms = new SMSTransporter();
+			sms.Connect(new SlowFailingStream(phone));
+			Task<SMSMessage> read = Task.Factory.StartNew(() => sms.ReadMessage(1), TaskCreationOptions.LongRunning);
+			Thread.Sleep(500);
+
+			sms.Cancel();
+
+			Assert.Null(await read);
+			sms.Disconnect();
+			phone.SilentTo = null;
+			sms.Connect(Phone.Open(phone));
+			Assert.Equal("After cancel", sms.ReadMessage(1).TextMessage);
+		}
+
+		[Fact]
+		public void ReadMessageInTextModeRollsALateHourPlusZoneOverToTheNextDay()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, true);
+			phone.TimeZone = 4;
+			phone.Deliver("+46701234567", "Hello there", new DateTime(2025, 12, 31, 22, 15, 0));
+			SMSTransporter sms = Phone.Connect(phone);
+
+			Assert.Equal(new DateTime(2026, 1, 1, 2, 15, 0), sms.ReadMessage(1).Date);
+			Assert.Equal(new DateTime(2026, 1, 1, 2, 15, 0), sms.ReadMessage(1).Date);
 		}
 
 		[Fact]

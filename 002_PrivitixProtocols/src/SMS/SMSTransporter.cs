@@ -487,8 +487,9 @@ namespace Privitix.Protocols.SMS
 					ex);
 			}
 
-			// A cancelled read returns null instead of a message.
-			if(m_blAborted)
+			// A cancelled read returns null instead of a message; ExecuteAT gives null only for a
+			// cancelled command, which Cancel may have finished clearing the flag for.
+			if(m_blAborted || strResultArray == null)
 			{
 				m_inOperation = false;
 				return null;
@@ -1778,9 +1779,9 @@ namespace Privitix.Protocols.SMS
 					catch(Exception)
 					{}
 
-					// Adds the time zone field to the hour; an hour plus offset of 24 or more
-					// makes the constructor throw.
-					message.Date = new System.DateTime(Year, Month, Day, Hour + TimeZone, Minute, Second);
+					// Adds the time zone field to the time; a sum past midnight rolls over to the
+					// next day.
+					message.Date = new System.DateTime(Year, Month, Day, Hour, Minute, Second).AddHours(TimeZone);
 
 					// The body is taken from a fixed offset of 20 after the timestamp fields.
 					strNumber = strNumber.Substring(20, strNumber.Length - 20);
@@ -1824,7 +1825,7 @@ namespace Privitix.Protocols.SMS
 					int Minute = int.Parse(strNumber.Substring(12, 2));
 					int Second = int.Parse(strNumber.Substring(15, 2));
 					int TimeZone = int.Parse(strNumber.Substring(18, 2));
-					message.Date = new System.DateTime(Year, Month, Day, Hour + TimeZone, Minute, Second);
+					message.Date = new System.DateTime(Year, Month, Day, Hour, Minute, Second).AddHours(TimeZone);
 
 					strNumber = strNumber.Substring(indexBis + 1, strNumber.Length - (indexBis + 1));
 				}
