@@ -51,10 +51,7 @@ namespace Privitix.Stubs
 			get { return ((IPEndPoint)m_listener.LocalEndpoint).Port; }
 		}
 
-		/// <summary>When true, the phone reads commands and answers nothing, not even the echo.</summary>
-		public bool Silent { get; set; }
-
-		/// <summary>When set, a command that starts with it gets no answer, not even the echo.</summary>
+		/// <summary>When set, a command that starts with it ("AT": every command) gets no answer, not even the echo.</summary>
 		public string SilentTo { get; set; }
 
 		/// <summary>The time zone field written after a text-mode timestamp (0 writes +00).</summary>
@@ -111,10 +108,6 @@ namespace Privitix.Stubs
 					int b;
 					while ((b = stream.ReadByte()) >= 0)
 					{
-						if (Silent)
-						{
-							continue;
-						}
 						if (sendTo != null)
 						{
 							if (b == 0x1A)

@@ -87,7 +87,7 @@ namespace Privitix.Protocols.Tests
 		public void ExecuteATCancelledFromAnotherThreadReturnsNull()
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
-			phone.Silent = true;
+			phone.SilentTo = "AT";
 			ATTransporter at = new ATTransporter();
 			at.Connect(Phone.Open(phone));
 			new Thread(delegate() { Thread.Sleep(500); at.Cancel(); }).Start();
@@ -107,7 +107,7 @@ namespace Privitix.Protocols.Tests
 		public void ASilentPhoneGivesReadTimeout()
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
-			phone.Silent = true;
+			phone.SilentTo = "AT";
 			ATTransporter at = new ATTransporter();
 			at.Connect(Phone.Open(phone));
 			ATTransporter atAsync = new ATTransporter();

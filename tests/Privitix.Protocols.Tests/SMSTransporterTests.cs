@@ -220,13 +220,13 @@ namespace Privitix.Protocols.Tests
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
 			phone.Deliver("+46701234567", "After cancel", Phone.Date);
-			phone.Silent = true;
+			phone.SilentTo = "AT";
 			SMSTransporter sms = Phone.Connect(phone);
 			sms.ReadMessageAsync(1);
 
 			sms.Cancel();
 			sms.Disconnect();
-			phone.Silent = false;
+			phone.SilentTo = null;
 			sms.Connect(Phone.Open(phone));
 
 			Assert.Equal("After cancel", sms.ReadMessage(1).TextMessage);
@@ -292,7 +292,7 @@ namespace Privitix.Protocols.Tests
 		public void ReadMessageOnASilentPhoneTimesOut()
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
-			phone.Silent = true;
+			phone.SilentTo = "AT";
 			SMSTransporter sms = Phone.Connect(phone);
 
 			SMSException ex = Assert.Throws<SMSException>(() => sms.ReadMessage(1));
