@@ -54,6 +54,9 @@ namespace Privitix.Stubs
 		/// <summary>When set, a command that starts with it ("AT": every command) gets no answer, not even the echo.</summary>
 		public string SilentTo { get; set; }
 
+		/// <summary>When set, a command that starts with it is answered ERROR after its echo.</summary>
+		public string FailTo { get; set; }
+
 		/// <summary>The time zone field written after a text-mode timestamp (0 writes +00).</summary>
 		public int TimeZone { get; set; }
 
@@ -134,7 +137,7 @@ namespace Privitix.Stubs
 						{
 							continue;
 						}
-						m_write(stream, command + "\r\n" + m_answer(command, ref textMode, ref sendTo));
+						m_write(stream, command + "\r\n" + (FailTo != null && command.StartsWith(FailTo) ? "\r\nERROR\r\n" : m_answer(command, ref textMode, ref sendTo)));
 					}
 				}
 			}

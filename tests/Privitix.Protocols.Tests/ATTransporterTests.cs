@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Pipes;
 using System.Threading;
+using System.Threading.Tasks;
 using Privitix.Protocols.AT;
 using Privitix.Stubs;
 using Xunit;
@@ -87,12 +90,43 @@ namespace Privitix.Protocols.Tests
 		public void ExecuteATCancelledFromAnotherThreadReturnsNull()
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
-			phone.SilentTo = "AT";
 			ATTransporter at = new ATTransporter();
 			at.Connect(Phone.Open(phone));
+			at.Cancel();
+			Assert.Equal("AT\r\n\r\nOK\r\n", string.Concat(at.ExecuteAT("AT")));
+			phone.SilentTo = "AT";
 			new Thread(delegate() { Thread.Sleep(500); at.Cancel(); }).Start();
 
 			Assert.Null(at.ExecuteAT("AT"));
+		}
+
+		[Fact]
+		public async Task AStreamThatEndsOrFailsEndsTheCommandAndFreesTheTransporter()
+		{
+			ATTransporter ended = new ATTransporter();
+			ended.Connect(new MemoryStream());
+			Task<ATException> dial = Task.Run(() => Assert.Throws<ATException>(() => ended.ExecuteAT("ATD0701234567")));
+			Assert.Same(dial, await Task.WhenAny(dial, Task.Delay(5000)));
+			Assert.Equal(ATErrorCodeType.SystemException, (await dial).ErrorCode);
+
+			// An out pipe without a reader fails the write; one with a reader cannot be read here.
+			AnonymousPipeServerStream noReader = new AnonymousPipeServerStream(PipeDirection.Out);
+			noReader.DisposeLocalCopyOfClientHandle();
+			AnonymousPipeServerStream writeOnly = new AnonymousPipeServerStream(PipeDirection.Out);
+			AnonymousPipeClientStream reader = new AnonymousPipeClientStream(PipeDirection.In, writeOnly.ClientSafePipeHandle);
+			foreach (Stream stream in new Stream[] { new MemoryStream(), noReader, writeOnly })
+			{
+				ATTransporter at = new ATTransporter();
+				at.Connect(stream);
+				ManualResetEvent failed = new ManualResetEvent(false);
+				at.ExecuteATError += delegate { failed.Set(); };
+
+				at.ExecuteATAsync("ATD0701234567");
+
+				Assert.True(failed.WaitOne(5000));
+				Assert.Equal(ATErrorCodeType.SystemException, Assert.Throws<ATException>(() => at.ExecuteAT("AT")).ErrorCode);
+			}
+			reader.Dispose();
 		}
 
 		[Fact]

@@ -87,7 +87,9 @@ namespace Privitix.Protocols.Tests
 			sms.SMSMessageCompleted += delegate { completed.Set(); };
 
 			sms.SendSMSAsync(new SMSMessage("Async hello", new PhoneNumber("+46701234567")));
+			SMSException busy = Assert.Throws<SMSException>(() => sms.SendSMS(new SMSMessage("Too soon", new PhoneNumber("+46701234567"))));
 
+			Assert.Equal(ErrorCodeType.NotCompleted, busy.ErrorCode);
 			Assert.True(completed.WaitOne(10000));
 			Assert.Equal("Async hello", phone.Sent[0].Text);
 		}
@@ -216,6 +218,47 @@ namespace Privitix.Protocols.Tests
 		}
 
 		[Fact]
+		public void AsyncCallsOnAClosedConnectionThrowAndLeaveTheTransporterFree()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Deliver("+46701234567", "Still here", Phone.Date);
+			SMSTransporter sms = new SMSTransporter();
+			Action[] calls =
+			{
+				() => sms.ReadMessageAsync(1),
+				() => sms.DeleteMessageAsync(1),
+				() => sms.SendSMSAsync(new SMSMessage("Lost", new PhoneNumber("+46701234567")))
+			};
+			foreach (Action call in calls)
+			{
+				System.Net.Sockets.NetworkStream closed = Phone.Open(phone);
+				sms.Connect(closed);
+				closed.Close();
+
+				Assert.Throws<SMSException>(call);
+
+				sms.Connect(Phone.Open(phone));
+				Assert.Equal("Still here", sms.ReadMessage(1).TextMessage);
+			}
+		}
+
+		[Fact]
+		public void AModeSelectErrorLeavesTheTransporterFree()
+		{
+			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Deliver("+46701234567", "Still here", Phone.Date);
+			SMSTransporter sms = Phone.Connect(phone);
+			phone.FailTo = "AT+CMGF=0";
+
+			Assert.Equal(ErrorCodeType.SendingDeviceError, Assert.Throws<SMSException>(() => sms.ReadMessage(1)).ErrorCode);
+			Assert.Equal(ErrorCodeType.SendingDeviceError, Assert.Throws<SMSException>(() => sms.DeleteMessage(1)).ErrorCode);
+			phone.FailTo = "AT+CMGF=1";
+			Assert.Equal(ErrorCodeType.SendingDeviceError, Assert.Throws<SMSException>(() => sms.GetIndex()).ErrorCode);
+			phone.FailTo = null;
+			Assert.Equal("Still here", sms.ReadMessage(1).TextMessage);
+		}
+
+		[Fact]
 		public void ReadMessageWorksAfterACancelledReadMessageAsync()
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
@@ -292,12 +335,27 @@ namespace Privitix.Protocols.Tests
 		public void ReadMessageOnASilentPhoneTimesOut()
 		{
 			PhoneStandIn phone = new PhoneStandIn(0, false);
+			phone.Deliver("+46701234567", "After timeout", Phone.Date);
 			phone.SilentTo = "AT";
 			SMSTransporter sms = Phone.Connect(phone);
+			SMSTransporter smsAsync = Phone.Connect(phone);
+			SMSErrorEventArgs error = null;
+			ManualResetEvent failed = new ManualResetEvent(false);
+			smsAsync.SMSSendMessageError += delegate(object sender, SMSEventArgs e)
+			{
+				error = (SMSErrorEventArgs)e;
+				failed.Set();
+			};
 
+			smsAsync.ReadMessageAsync(1);
 			SMSException ex = Assert.Throws<SMSException>(() => sms.ReadMessage(1));
 
 			Assert.Equal(ErrorCodeType.TimeOut, ex.ErrorCode);
+			Assert.True(failed.WaitOne(5000));
+			Assert.Equal(ErrorCodeType.TimeOut, error.ErrorCode);
+			phone.SilentTo = null;
+			smsAsync.Connect(Phone.Open(phone));
+			Assert.Equal("After timeout", smsAsync.ReadMessage(1).TextMessage);
 		}
 	}
 }

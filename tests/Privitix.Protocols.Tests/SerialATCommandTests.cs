@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Privitix.Protocols.AT;
 using Privitix.Stubs;
 using Xunit;
@@ -53,11 +54,20 @@ namespace Privitix.Protocols.Tests
 					reply += data == null ? "" : Encoding.ASCII.GetString(data);
 				}
 				byte[] nothing = command.Read(50);
+				// The prompt does not end in a newline; a read in a message loop waits for more.
+				command.WriteStreamData("AT+CMGS=23\r");
+				Thread.Sleep(500);
+				byte[] prompt = null;
+				using (UIThread ui = new UIThread())
+				{
+					ui.Form.Invoke(new MethodInvoker(delegate { prompt = command.Read(50); }));
+				}
 				command.DisconnectATCommand();
 
 				Assert.Equal("AT+CMGF=?\r\n\r\n+CMGF: (0,1)\r\n\r\nOK\r\n", reply);
 				Assert.Null(nothing);
-				Assert.Equal("AT+CMGF=?\r" + reply, File.ReadAllText(log));
+				Assert.Equal("AT+CMGS=23\r\n\r\n> ", Encoding.ASCII.GetString(prompt ?? new byte[0]));
+				Assert.Equal("AT+CMGF=?\r" + reply + "AT+CMGS=23\r" + "AT+CMGS=23\r\n\r\n> ", File.ReadAllText(log));
 				Assert.Throws<ArgumentNullException>(() => command.ConnectATCommand());
 			}
 			finally

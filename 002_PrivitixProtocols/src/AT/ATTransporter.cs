@@ -276,6 +276,7 @@ namespace Privitix.Protocols.AT
 				}
 				catch(Exception e)
 				{
+					m_timerWriteTimeOut.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 					// A timer that closed the stream makes Write throw, and these flags tell that
 					// timeout apart from a real stream error. The abort flag is read before the
 					// busy flag is cleared, since clearing it also clears the abort flag.
@@ -358,9 +359,11 @@ namespace Privitix.Protocols.AT
 						byte[] bArray1 = new byte[]{0};
 						try
 						{
-							// The return count is ignored. On end of stream bArray1 keeps 0, and a
-							// NUL is appended, so a closed stream can loop until a timeout.
-							m_steamCurrent.Read(bArray1, 0, 1);
+							// End of stream ends the command as a stream error.
+							if(m_steamCurrent.Read(bArray1, 0, 1) == 0)
+							{
+								throw new EndOfStreamException();
+							}
 						}
 						catch(Exception e)
 						{
@@ -507,6 +510,7 @@ namespace Privitix.Protocols.AT
 				}
 				catch (Exception e)
 				{
+					m_timerWriteTimeOutAsync.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 					m_inOperation = false;
 					throw(new ATException(ATTextMessages.ErrorWriteUnexpected, e));
 				}
@@ -553,6 +557,10 @@ namespace Privitix.Protocols.AT
 					}
 				}
 			}
+			else
+			{
+				m_blAborted = false;
+			}
 		}
 
 		/// <summary>
@@ -594,7 +602,18 @@ namespace Privitix.Protocols.AT
 				}
 
 				//Read from stream
-				m_steamCurrent.BeginRead(m_bBuffer, 0, m_bBuffer.Length, new AsyncCallback(m_readCallbackAsync), m_bBuffer);
+				try
+				{
+					m_steamCurrent.BeginRead(m_bBuffer, 0, m_bBuffer.Length, new AsyncCallback(m_readCallbackAsync), m_bBuffer);
+				}
+				catch(Exception e)
+				{
+					if((m_timeOutRead == false)&&(m_timeOutWrite == false))
+					{
+						m_inOperation = false;
+						OnExecuteATError(new ATErrorEventArgs(ATTextMessages.ErrorReadUnexpected, e));
+					}
+				}
 			}
 			else
 			{
@@ -627,6 +646,11 @@ namespace Privitix.Protocols.AT
 				{
 					bytesReaden = m_steamCurrent.EndRead(result);
 					bRead = (byte[]) result.AsyncState;
+					// End of stream ends the command as a read error.
+					if(bytesReaden == 0)
+					{
+						throw new EndOfStreamException();
+					}
 				}
 				catch(Exception e)
 				{
@@ -714,8 +738,7 @@ namespace Privitix.Protocols.AT
 		}
 
 		/// <summary>
-		/// EndWrite is called outside any try, so a write failure is thrown on the I/O thread and
-		/// not raised as an event.
+		/// A write failure is raised as an error event, unless a timeout already raised one.
 		/// </summary>
 		private void m_writeCallbackAsync(IAsyncResult result)
 		{
@@ -727,7 +750,19 @@ namespace Privitix.Protocols.AT
 				return;
 			}
 
-			m_steamCurrent.EndWrite(result);
+			try
+			{
+				m_steamCurrent.EndWrite(result);
+			}
+			catch(Exception e)
+			{
+				if((m_timeOutRead == false)&&(m_timeOutWrite == false))
+				{
+					m_inOperation = false;
+					OnExecuteATError(new ATErrorEventArgs(ATTextMessages.ErrorWriteUnexpected, e));
+				}
+				return;
+			}
 
 			m_readDeviceResponseAsync(m_strATCommand);
 		}
@@ -802,7 +837,7 @@ namespace Privitix.Protocols.AT
 
 		/// <summary>
 		/// Flags the timeout before closing the stream, so the failing EndRead callback stays
-		/// silent. If the close fails, two errors are raised.
+		/// silent. If the close fails, that error is raised instead of the timeout.
 		/// </summary>
 		private void m_readTimeOutAsync(object sender)
 		{
@@ -835,6 +870,7 @@ namespace Privitix.Protocols.AT
 			{
 				m_inOperation = false;
 				OnExecuteATError(new ATErrorEventArgs(String.Format(ATTextMessages.ErrorReadTimeout,  m_strATCommand, strResult), e1));
+				return;
 			}
 			
 			m_inOperation = false;
@@ -867,7 +903,7 @@ namespace Privitix.Protocols.AT
 			
 				m_inOperation = false;
 
-				OnExecuteATError(ATTextMessages.ErrorWriteTimeout);
+				OnExecuteATError(new ATErrorEventArgs(ATErrorCodeType.WriteTimeout, String.Format(ATTextMessages.ErrorWriteTimeout, m_strATCommand, "")));
 			}
 			catch(Exception e)
 			{

@@ -280,8 +280,9 @@ namespace Privitix.Protocols.AT
                             {
                                 Thread.Sleep(MsWait);
                                 // The count passed shrinks to the space left in the 256-byte
-                                // buffer, so the buffer cannot overflow.
-                                int readMore = m_serialPort.Read(readBuffer, countRead, 256 - countRead);
+                                // buffer, so the buffer cannot overflow. Only pending bytes are
+                                // read, so a line end that never comes does not block the read.
+                                int readMore = m_serialPort.BytesToRead > 0 ? m_serialPort.Read(readBuffer, countRead, 256 - countRead) : 0;
                                 // The loop also stops once the port has nothing pending, even
                                 // without a trailing '\n'.
                                 restOfMessageFound = readBuffer[countRead + readMore - 1] == '\n' || m_serialPort.BytesToRead == 0;
@@ -337,8 +338,8 @@ namespace Privitix.Protocols.AT
         /// <returns>Returns the number of bytes written.</returns>
         public int WriteStreamData(string strCmd)
         {
-            // Encoding runs before the null check, so its output is what gets checked and written.
-            strCmd = CodeString(strCmd);
+            // Encoding runs before the null check; null is left for that check.
+            strCmd = strCmd == null ? null : CodeString(strCmd);
 
             if (m_serialPort != null && strCmd != null)
             {

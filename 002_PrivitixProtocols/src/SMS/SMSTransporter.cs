@@ -222,6 +222,7 @@ namespace Privitix.Protocols.SMS
 
 			try
 			{
+				m_inOperation = true;
 				message.ConvMessageToSMS_ASCII();
 				m_SMSMessage = message;
 				m_sendSMSAsync(message.TextMessage, message.Number);
@@ -400,6 +401,7 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(Exception)
 			{
+				m_inOperation = false;
 				throw;
 			}
 
@@ -587,6 +589,7 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(Exception)
 			{
+				m_inOperation = false;
 				throw;
 			}
 
@@ -744,7 +747,9 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(ATException ex)
 			{
-				m_inOperation = true;
+				m_inOperation = false;
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.ReadMessageCompleted);
+				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
 				if(ex.ErrorCode == ATErrorCodeType.ReadTimeout ||
 					ex.ErrorCode == ATErrorCodeType.WriteTimeout)
 				{
@@ -767,7 +772,9 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(Exception ex)
 			{
-				m_inOperation = true;
+				m_inOperation = false;
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.ReadMessageCompleted);
+				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
 				throw new SMSException(
 					ErrorCodeType.SystemException,
 					SMSTextMessages.ErrorSystemException,
@@ -822,7 +829,9 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(ATException ex)
 			{
-				m_inOperation = true;
+				m_inOperation = false;
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.DeleteMessageCompleted);
+				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
 				if(ex.ErrorCode == ATErrorCodeType.ReadTimeout ||
 					ex.ErrorCode == ATErrorCodeType.WriteTimeout)
 				{
@@ -846,6 +855,8 @@ namespace Privitix.Protocols.SMS
 			catch(Exception ex)
 			{
 				m_inOperation = false;
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.DeleteMessageCompleted);
+				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
 				throw new SMSException(
 					ErrorCodeType.SystemException,
 					SMSTextMessages.ErrorSystemException,
@@ -876,6 +887,7 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(Exception)
 			{
+				m_inOperation = false;
 				throw;
 			}
 			
@@ -941,6 +953,7 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(Exception)
 			{
+				m_inOperation = false;
 				return new int[0];
 			}
 
@@ -1702,6 +1715,8 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(Exception ex)
 			{
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.ExecuteCompleted);
+				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
 				throw new SMSException(
 					ErrorCodeType.SystemException, 
 					SMSTextMessages.ErrorSystemException,
@@ -2811,6 +2826,16 @@ namespace Privitix.Protocols.SMS
 		/// </summary>
 		private void ExecuteError(object sender, ATEventArgs e)
 		{
+			// An error ends the operation, whichever of send, read or delete it was; a Disconnect
+			// during the operation may already have dropped the transporter.
+			if(m_ATTrans != null)
+			{
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.ExecuteCompleted);
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.ReadMessageCompleted);
+				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.DeleteMessageCompleted);
+				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
+			}
+			m_inOperation = false;
 			ATErrorEventArgs err = (ATErrorEventArgs)e;
 			if(err.ErrorCode == ATErrorCodeType.ReadTimeout ||
 				err.ErrorCode == ATErrorCodeType.WriteTimeout)
