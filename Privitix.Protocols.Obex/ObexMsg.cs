@@ -253,11 +253,11 @@ namespace Privitix.Protocols.Obex
                 BigEndianBinaryWriter packetWriter = new BigEndianBinaryWriter(ms);
                 // Length covers the whole packet including this 3-byte prefix, so anything below 3
                 // is rejected.
-                UInt16 m_iMessageLen = Convert.ToUInt16(sr.readBigEndianUInt16());
+                UInt16 iMessageLen = Convert.ToUInt16(sr.readBigEndianUInt16());
                 Header b;
                 Int64 iLenRead = 3;
 
-                if (m_iMessageLen < 3)
+                if (iMessageLen < 3)
                 {
                     throw new ObexException(ErrorCode.BadRequest, "Invalid packet length.");
                 }
@@ -265,12 +265,12 @@ namespace Privitix.Protocols.Obex
                 // Only successful responses carry headers to decode.
                 if (m_status != StatusCode.OkFinal && m_status != StatusCode.ContinueFinal)
                 {
-                    sr.ReadByteArray(m_iMessageLen - 3);
+                    sr.ReadByteArray(iMessageLen - 3);
                     return;
                 }
                 
                 // iLenRead starts at 3 for the opcode and length prefix already consumed.
-                while (iLenRead < m_iMessageLen)  // decode all headers contained in this packet
+                while (iLenRead < iMessageLen)  // decode all headers contained in this packet
                 {
                     UInt16 len;
 
@@ -281,7 +281,7 @@ namespace Privitix.Protocols.Obex
                         case Header.DATE:
                         {
                             len = sr.readBigEndianUInt16();
-                            checkHeaderLength(iLenRead, len, m_iMessageLen);
+                            checkHeaderLength(iLenRead, len, iMessageLen);
                             // Date contents are read and dropped; they are never stored.
                             sr.ReadByteArray(len - 3);
                             iLenRead += len;
@@ -292,7 +292,7 @@ namespace Privitix.Protocols.Obex
                         {
                             // Fixed 4-byte headers still must fit within the declared packet
                             // length.
-                            checkHeaderLength(iLenRead, 5, m_iMessageLen);
+                            checkHeaderLength(iLenRead, 5, iMessageLen);
                             byte[] data = sr.ReadByteArray(4);
                             AddHeader(b, data);
                             iLenRead += 5;
@@ -303,7 +303,7 @@ namespace Privitix.Protocols.Obex
                         case Header.WHO:
                         {
                             len = Convert.ToUInt16(sr.readBigEndianUInt16());
-                            checkHeaderLength(iLenRead, len, m_iMessageLen);
+                            checkHeaderLength(iLenRead, len, iMessageLen);
                             byte[] data = sr.ReadByteArray(len - 3);
                             AddHeader(b, data);
                             iLenRead += len;
@@ -320,7 +320,7 @@ namespace Privitix.Protocols.Obex
                             // Unknown headers are skipped using their own length so decoding can
                             // continue past them.
                             UInt16 skip = Convert.ToUInt16(sr.readBigEndianUInt16());
-                            checkHeaderLength(iLenRead, skip, m_iMessageLen);
+                            checkHeaderLength(iLenRead, skip, iMessageLen);
                             sr.ReadByteArray(skip - 3);
                             iLenRead += skip;
                             break;

@@ -185,8 +185,8 @@ namespace Privitix.Protocols.AT
             {
                 // Ready to scan when the reply ends in 0x00 or "\r\n", or always for the CMGR,
                 // CMGW and CMGS types, whose replies may not end in a line break.
-                bool rT = (strsReturn[strsReturn.Length - 1] == 0x00 || (strsReturn[strsReturn.Length - 2] == '\r' && strsReturn[strsReturn.Length - 1] == '\n') || (this.Type == ATCommandType.ATCMGR || this.Type == ATCommandType.ATCMGW || this.Type == ATCommandType.ATCMGS));
-                if (rT == true)
+                bool readyToScan = (strsReturn[strsReturn.Length - 1] == 0x00 || (strsReturn[strsReturn.Length - 2] == '\r' && strsReturn[strsReturn.Length - 1] == '\n') || (this.Type == ATCommandType.ATCMGR || this.Type == ATCommandType.ATCMGW || this.Type == ATCommandType.ATCMGS));
+                if (readyToScan == true)
                 {
                     // The message header and body are stripped before echo removal so that text
                     // inside an SMS cannot look like a trigger word.

@@ -46,7 +46,7 @@ namespace Privitix.Protocols.AT
 		/// </summary>
 		private byte[] m_bBuffer = new byte[25];
 
-		private Stream m_steamCurrent = null;
+		private Stream m_streamCurrent = null;
 			
 		private ArrayList m_listResult = null;
 
@@ -194,11 +194,11 @@ namespace Privitix.Protocols.AT
 				throw(new ArgumentNullException(ATTextMessages.ErrorNullStream));
 			}
 
-			if(m_steamCurrent != null)
+			if(m_streamCurrent != null)
 			{
 				try
 				{
-					m_steamCurrent.Close();
+					m_streamCurrent.Close();
 				}
 				catch(System.Exception)
 				{
@@ -206,11 +206,11 @@ namespace Privitix.Protocols.AT
 				}
 			}
 
-			m_steamCurrent = null; 
+			m_streamCurrent = null; 
 
 			try
 			{					
-				m_steamCurrent = serviceStream;
+				m_streamCurrent = serviceStream;
 			}
 			catch(System.Exception e)
 			{
@@ -223,12 +223,12 @@ namespace Privitix.Protocols.AT
 		/// </summary>
 		public void Disconnect()
 		{
-			if(m_steamCurrent != null)
+			if(m_streamCurrent != null)
 			{
 				try
 				{
-					m_steamCurrent.Close();
-					m_steamCurrent = null;
+					m_streamCurrent.Close();
+					m_streamCurrent = null;
 				}
 				catch(System.Exception)
 				{
@@ -249,7 +249,7 @@ namespace Privitix.Protocols.AT
 		{
 			// An empty commandString passes this check, but AddEnd may alter it; the final else
 			// branch returns null.
-			if(m_steamCurrent != null && commandString != null && m_inOperation == false)
+			if(m_streamCurrent != null && commandString != null && m_inOperation == false)
 			{
 				m_inOperation = true;
 				m_listResult.Clear();
@@ -272,7 +272,7 @@ namespace Privitix.Protocols.AT
 
 				try
 				{
-					m_steamCurrent.Write(abArray, 0, abArray.Length);
+					m_streamCurrent.Write(abArray, 0, abArray.Length);
 				}
 				catch(Exception e)
 				{
@@ -360,7 +360,7 @@ namespace Privitix.Protocols.AT
 						try
 						{
 							// End of stream ends the command as a stream error.
-							if(m_steamCurrent.Read(bArray1, 0, 1) == 0)
+							if(m_streamCurrent.Read(bArray1, 0, 1) == 0)
 							{
 								throw new EndOfStreamException();
 							}
@@ -459,7 +459,7 @@ namespace Privitix.Protocols.AT
 				{
 					throw(new ATException(ATErrorCodeType.NotCompleted, ATTextMessages.ErrorNotCompleted));
 				}
-				else if(m_steamCurrent == null)
+				else if(m_streamCurrent == null)
 				{
 					m_inOperation = false;
 					throw(new ATException(ATErrorCodeType.NoConnection, ATTextMessages.ErrorNoConnection));
@@ -483,7 +483,7 @@ namespace Privitix.Protocols.AT
 		/// </summary>
 		public void ExecuteATAsync(string commandString)
 		{
-			if(m_steamCurrent != null && commandString != null && m_inOperation == false)
+			if(m_streamCurrent != null && commandString != null && m_inOperation == false)
 			{
 				try
 				{
@@ -504,7 +504,7 @@ namespace Privitix.Protocols.AT
 					
 					//Send command to device
 					byte[] sendBytes = Privitix.Protocols.SMS.StringParser.StringToByte(m_strATCommand);
-					m_steamCurrent.BeginWrite(sendBytes, 0, sendBytes.Length, new AsyncCallback(m_writeCallbackAsync), m_steamCurrent);
+					m_streamCurrent.BeginWrite(sendBytes, 0, sendBytes.Length, new AsyncCallback(m_writeCallbackAsync), m_streamCurrent);
 
 
 				}
@@ -521,7 +521,7 @@ namespace Privitix.Protocols.AT
 				{
 					throw(new ATException(ATErrorCodeType.NotCompleted, ATTextMessages.ErrorNotCompleted));
 				}
-				else if(m_steamCurrent == null)
+				else if(m_streamCurrent == null)
 				{
 					m_inOperation = false;
 					throw(new ATException(ATErrorCodeType.NoConnection, ATTextMessages.ErrorNoConnection));
@@ -546,11 +546,11 @@ namespace Privitix.Protocols.AT
 
 			if(m_inOperation == true)
 			{
-				if(m_steamCurrent != null)
+				if(m_streamCurrent != null)
 				{
 					try
 					{
-						m_steamCurrent.Close();
+						m_streamCurrent.Close();
 					}
 					catch(Exception)
 					{
@@ -604,7 +604,7 @@ namespace Privitix.Protocols.AT
 				//Read from stream
 				try
 				{
-					m_steamCurrent.BeginRead(m_bBuffer, 0, m_bBuffer.Length, new AsyncCallback(m_readCallbackAsync), m_bBuffer);
+					m_streamCurrent.BeginRead(m_bBuffer, 0, m_bBuffer.Length, new AsyncCallback(m_readCallbackAsync), m_bBuffer);
 				}
 				catch(Exception e)
 				{
@@ -637,17 +637,17 @@ namespace Privitix.Protocols.AT
 				return;
 			}
 
-			if(m_steamCurrent != null)
+			if(m_streamCurrent != null)
 			{
 				byte[] bRead = null;
 				//Get number of bytes read and byte array readen
-				int bytesReaden = 0; 
+				int bytesRead = 0; 
 				try
 				{
-					bytesReaden = m_steamCurrent.EndRead(result);
+					bytesRead = m_streamCurrent.EndRead(result);
 					bRead = (byte[]) result.AsyncState;
 					// End of stream ends the command as a read error.
-					if(bytesReaden == 0)
+					if(bytesRead == 0)
 					{
 						throw new EndOfStreamException();
 					}
@@ -670,9 +670,9 @@ namespace Privitix.Protocols.AT
 
 				ASCIIEncoding encoding = new ASCIIEncoding();
 				string s = "";			
-				if(bytesReaden > 0)
+				if(bytesRead > 0)
 				{
-					s = encoding.GetString(bRead, 0, bytesReaden);
+					s = encoding.GetString(bRead, 0, bytesRead);
 				}
 				
 				//Event
@@ -697,7 +697,7 @@ namespace Privitix.Protocols.AT
 					// Read more
 					try
 					{
-						m_steamCurrent.BeginRead(m_bBuffer, 0, m_bBuffer.Length, new AsyncCallback(m_readCallbackAsync), m_bBuffer);
+						m_streamCurrent.BeginRead(m_bBuffer, 0, m_bBuffer.Length, new AsyncCallback(m_readCallbackAsync), m_bBuffer);
 					}
 					catch(Exception e)
 					{
@@ -752,7 +752,7 @@ namespace Privitix.Protocols.AT
 
 			try
 			{
-				m_steamCurrent.EndWrite(result);
+				m_streamCurrent.EndWrite(result);
 			}
 			catch(Exception e)
 			{
@@ -861,9 +861,9 @@ namespace Privitix.Protocols.AT
 
 			try
 			{
-				if(m_steamCurrent != null)
+				if(m_streamCurrent != null)
 				{
-					m_steamCurrent.Close();
+					m_streamCurrent.Close();
 				}
 			}
 			catch(Exception e1)
@@ -896,9 +896,9 @@ namespace Privitix.Protocols.AT
 			//Return event
 			try
 			{
-				if(m_steamCurrent != null)
+				if(m_streamCurrent != null)
 				{
-					m_steamCurrent.Close();
+					m_streamCurrent.Close();
 				}
 			
 				m_inOperation = false;
@@ -933,9 +933,9 @@ namespace Privitix.Protocols.AT
 
 			m_inOperation = false;
 
-			if(m_steamCurrent != null)
+			if(m_streamCurrent != null)
 			{
-				m_steamCurrent.Close();
+				m_streamCurrent.Close();
 			}
 
 			string[] result = new string[m_listResult.Count];
@@ -966,9 +966,9 @@ namespace Privitix.Protocols.AT
 
 			m_inOperation = false;
 
-			if(m_steamCurrent != null)
+			if(m_streamCurrent != null)
 			{
-				m_steamCurrent.Close();
+				m_streamCurrent.Close();
 			}
 		}
 	}

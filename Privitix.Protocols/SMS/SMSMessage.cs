@@ -73,20 +73,20 @@ namespace Privitix.Protocols.SMS
 		{
 			get
 			{
-				return m_strDate;
+				return m_date;
 			}
 			set
 			{
-				m_strDate = value;
+				m_date = value;
 				// A default DateTime means unset and stays unchanged. Any other value is shifted
 				// by a century: year 5 becomes 2005 and year 98 becomes 1998. Setting an already
 				// shifted date shifts it again.
-				if(m_strDate != new DateTime())
+				if(m_date != new DateTime())
 				{
-					if(m_strDate.Year < 90)
-						m_strDate = m_strDate.AddYears(2000);				
+					if(m_date.Year < 90)
+						m_date = m_date.AddYears(2000);				
 					else
-						m_strDate = m_strDate.AddYears(1900);
+						m_date = m_date.AddYears(1900);
 				}
 			}
 		}
@@ -95,11 +95,11 @@ namespace Privitix.Protocols.SMS
 		{
 			get
 			{
-				return m_strStatus;
+				return m_status;
 			}
 			set
 			{
-				m_strStatus = value;
+				m_status = value;
 			}
 		}
 
@@ -173,9 +173,9 @@ namespace Privitix.Protocols.SMS
 
 		private PhoneNumber m_number = null;
 
-		private DateTime m_strDate ;
+		private DateTime m_date ;
 
-		private SMSStatus m_strStatus = SMSStatus.Empty;
+		private SMSStatus m_status = SMSStatus.Empty;
 
 		private int m_iPos ;			
 	}

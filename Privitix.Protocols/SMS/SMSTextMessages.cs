@@ -11,7 +11,7 @@ namespace Privitix.Protocols.SMS
 		internal static string ErrorCommunicating = "Error communicating with the remote device. {0} .\nTry restarting the device.";
 		internal static string ErrorNoConnection = "Not connected to a stream.";
 		internal static string ErrorAlreadyConnected = "Already connected to a stream.";
-		internal static string ErrorUnkownFormat = "Message format is uknown/unsupported";
+		internal static string ErrorUnknownFormat = "Message format is uknown/unsupported";
 		internal static string ErrorPhoneNumberIncorrect = "Device not accepting to send SMS or phone number incorrect. {0}";
 		internal static string ErrorNullStream = "The given service stream argument is equal to null.";
 		internal static string ErrorNullString = "The given message string is equal to null.";
@@ -26,7 +26,7 @@ namespace Privitix.Protocols.SMS
 		internal static string ErrorSystemException = "An internal exception was thrown. This could be because the stream has been closed bythe remote device. See inner exception for more info.";
 		internal static string ErrorTimeout = "The remote device did not respond in reasonable enough time. Check if the device supports AT commands via the serial port and/or dial up networking. Make sure that it is bonded and try restarting it.";		
 		internal static string ErrorEmptyMessage = "Empty message or non supported format.";
-		internal static string ErrrorTextModeNotSupported = "Text mode not supported on this device. Try binary mode.";
+		internal static string ErrorTextModeNotSupported = "Text mode not supported on this device. Try binary mode.";
 		internal static string ErrorTextBinary = "This device does not support text mode or binary mode.";
 		/// <summary>
 		/// Shown when a second call arrives while one is still running.

@@ -339,7 +339,7 @@ namespace Privitix.Protocols.SMS
 				m_inOperation = false;
 				throw new SMSException(
 					ErrorCodeType.UnknownFormat,
-					SMSTextMessages.ErrorUnkownFormat);
+					SMSTextMessages.ErrorUnknownFormat);
 			}
 
 			// The count starts four characters after the match to skip the storage name, closing
@@ -506,11 +506,11 @@ namespace Privitix.Protocols.SMS
 
 			// These device error replies are treated as an empty position and give null rather
 			// than an exception.
-			int indexERROR = strResult.IndexOf("CMS ERROR: 500");
-			int index = strResult.IndexOf("ERROR\r\n");
+			int index500 = strResult.IndexOf("CMS ERROR: 500");
+			int indexError = strResult.IndexOf("ERROR\r\n");
 			int index321 = strResult.IndexOf("CMS ERROR: 321");
 			
-			if(indexERROR != -1 || index != -1 || index321 != -1)
+			if(index500 != -1 || indexError != -1 || index321 != -1)
 			{
 				m_inOperation = false;
 				return null;
@@ -939,7 +939,7 @@ namespace Privitix.Protocols.SMS
 				m_inOperation = false;
 				throw new SMSException(
 					ErrorCodeType.UnknownFormat,
-					SMSTextMessages.ErrorUnkownFormat);
+					SMSTextMessages.ErrorUnknownFormat);
 			}
 			for(int i = index + 4; i < strMessage.Length && strMessage[i] != ','; i++)
 			{
@@ -1065,7 +1065,7 @@ namespace Privitix.Protocols.SMS
 			}
 			catch(Exception)
 			{
-				throw new SMSException(ErrorCodeType.UnknownFormat, SMSTextMessages.ErrorUnkownFormat);
+				throw new SMSException(ErrorCodeType.UnknownFormat, SMSTextMessages.ErrorUnknownFormat);
 			}
 			return (int[])alMessageIndex.ToArray(typeof(System.Int32));
 		}
@@ -1883,7 +1883,7 @@ namespace Privitix.Protocols.SMS
 				}
 				else
 				{
-					throw new SMSException(ErrorCodeType.UnknownFormat, SMSTextMessages.ErrorUnkownFormat);
+					throw new SMSException(ErrorCodeType.UnknownFormat, SMSTextMessages.ErrorUnknownFormat);
 				}
 
 				strNumber = strNumber.TrimStart('\"', '\r', '\n');
@@ -1978,7 +1978,7 @@ namespace Privitix.Protocols.SMS
 			string DCS = strPDU.Substring(0,2);
 			strPDU = strPDU.Substring(2, strPDU.Length - 2); 
 			
-			bool dateNotPresent = false; 
+			bool datePresent = false; 
 			System.DateTime Date = new System.DateTime();
 			string timeStr = "";
 			// These two values are treated as a one-octet field rather than the 7-octet timestamp;
@@ -2036,9 +2036,8 @@ namespace Privitix.Protocols.SMS
 					Date = new System.DateTime(Year, Month, Day, Hour, Minute, Second);
 				}
 				catch{}
-				// Despite its name, this flag is set only when a timestamp was parsed, and only
-				// then is the date copied onto the message.
-				dateNotPresent = true;
+				// Only a parsed timestamp is copied onto the message.
+				datePresent = true;
 			}
 			
 			int UDL = m_hexStrToInt(strPDU.Substring(0,2));
@@ -2063,7 +2062,7 @@ namespace Privitix.Protocols.SMS
 			{
 				message = new SMSMessage(prevalentMessage, new PhoneNumber(""));
 			}
-			if(dateNotPresent)
+			if(datePresent)
 			{
 				message.Date = Date;
 			}
@@ -2212,7 +2211,7 @@ namespace Privitix.Protocols.SMS
 			}
 
 			string strDecodedMessage = "";
-			int prevOcsteCount = 0;
+			int prevOctetCount = 0;
 			int charsLeft = bitDataList.Count;
 
 			while(charsLeft > 0)
@@ -2232,7 +2231,7 @@ namespace Privitix.Protocols.SMS
 					// Index walks in steps of 7 per outer pass: each group of 8 hex octets read
 					// here overlaps the next group by one octet, since 7 septet-packed octets
 					// carry 8 characters.
-					bool[] octet = (bool[])bitDataList[startBit + prevOcsteCount];
+					bool[] octet = (bool[])bitDataList[startBit + prevOctetCount];
 					bool[] octetFD = new bool[numBits];
 					for(int i = 0; i < numBits; i++)
 					{
@@ -2300,7 +2299,7 @@ namespace Privitix.Protocols.SMS
 				// Both counters move by 7, not 8, because every 8 decoded characters consume 7
 				// input octets.
 				charsLeft -= numBits - 1;
-				prevOcsteCount += numBits - 1;
+				prevOctetCount += numBits - 1;
 				if(charsLeft <= 0) break;
 			}
 			return strDecodedMessage;
@@ -2319,7 +2318,7 @@ namespace Privitix.Protocols.SMS
 				binDataList.Add((bool[])m_intToBit((int)strCharMsg[i], 8));
 			}
 			string strEncodedMessage = "";
-			int prevOcsteCount = 0;
+			int prevOctetCount = 0;
 			int charsLeft = binDataList.Count;
 			
 			while(charsLeft > 0)
@@ -2333,14 +2332,14 @@ namespace Privitix.Protocols.SMS
 					int endBit = startBit + 1;
 					int firstByteOffset = numBits - endBit;
 
-					bool[] octet1 = (bool[])binDataList[startBit + prevOcsteCount];
+					bool[] octet1 = (bool[])binDataList[startBit + prevOctetCount];
 					bool[] octet2 = new bool[numBits];
 
 					// The last character of the input has no following octet, so its carry comes
 					// from an all-false pattern.
 					if(charInLoop < charsLeft - 1)
 					{
-						octet2 = (bool[])binDataList[endBit + prevOcsteCount];
+						octet2 = (bool[])binDataList[endBit + prevOctetCount];
 					}
 					else
 					{
@@ -2375,7 +2374,7 @@ namespace Privitix.Protocols.SMS
 				// Moves on by 8 input characters per group, the counterpart of the decoder's step
 				// of 7.
 				charsLeft -= numBits;
-				prevOcsteCount += numBits;
+				prevOctetCount += numBits;
 				if(charsLeft <= 0) break;
 			}
 			return strEncodedMessage;
@@ -2492,10 +2491,10 @@ namespace Privitix.Protocols.SMS
 			}
 		
 			int index = str.IndexOf("ERROR");
-			int index1 = str.IndexOf("AT+CPMS");
+			int indexCPMS = str.IndexOf("AT+CPMS");
 
 			// An error text inside an echoed storage-selection reply is not treated as failure.
-			if(index1 != -1)
+			if(indexCPMS != -1)
 			{
 				index = -1;
 			}
@@ -2752,14 +2751,14 @@ namespace Privitix.Protocols.SMS
 				str += e.ResultArray[i];
 			}
 		
-			int index = str.IndexOf("AT+CMGF");
+			int indexCMGF = str.IndexOf("AT+CMGF");
 			str = StringParser.RemoveFromString(str, StringParser.RemoveEndCNCR(m_strMessageText));
-			int index1 = str.IndexOf("ERROR");
+			int indexError = str.IndexOf("ERROR");
 			string strCmd = "";
 
 			// A successful reply to the first mode command starts the PDU path: AT+CSMS=0, then
 			// AT+CMGS with the octet count, then the PDU ended by Ctrl-Z.
-			if(m_intCompleteCount == 1 && index != -1 && index1 == -1 && !m_blBinaryMode)
+			if(m_intCompleteCount == 1 && indexCMGF != -1 && indexError == -1 && !m_blBinaryMode)
 			{
 				m_blBinaryMode = true;
 
@@ -2775,7 +2774,7 @@ namespace Privitix.Protocols.SMS
 				m_qCmd.Enqueue(strPDU + ((char)(int)26).ToString());
 				m_ATTrans.ExecuteATAsync("AT+CSMS=0");
 			}
-			else if(index != -1 && index1 != -1 && m_intCompleteCount < 3)
+			else if(indexCMGF != -1 && indexError != -1 && m_intCompleteCount < 3)
 			{
 				m_blBinaryMode = false;
 
@@ -2786,12 +2785,12 @@ namespace Privitix.Protocols.SMS
 				m_qCmd.Enqueue(message.TextMessage + ((char)(int)26).ToString());
 				m_ATTrans.ExecuteATAsync("AT+CMGF=1");
 			}
-			else if(m_qCmd != null && index1 == -1 && m_qCmd.Count > 0)
+			else if(m_qCmd != null && indexError == -1 && m_qCmd.Count > 0)
 			{
 				strCmd = (string)m_qCmd.Dequeue();
 				m_ATTrans.ExecuteATAsync(strCmd);
 			}
-			else if(index1 != -1)
+			else if(indexError != -1)
 			{
 				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.ExecuteCompleted);
 				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
