@@ -96,7 +96,6 @@ namespace Privitix.Protocols.Obex
         {
             if (m_HeaderList.ContainsKey(hi))
             {
-                Byte[] data = (Byte[])m_HeaderList[hi];
                 m_HeaderList.Remove(hi);
             }
             else if (hi == Header.ALL)
@@ -180,7 +179,7 @@ namespace Privitix.Protocols.Obex
             if (m_HeaderList.ContainsKey(Header.NAME))
             {
                 Byte[] data = (Byte[])m_HeaderList[Header.NAME];
-                packetWriter.Write((byte)1);
+                packetWriter.Write((Byte)Header.NAME);
                 // Convert.ToUInt16 throws OverflowException when data plus 3 exceeds 65535, so a
                 // single header is capped at 65532 data bytes.
                 packetWriter.writeBigEndianUInt16(Convert.ToUInt16(data.Length + 3));
@@ -249,11 +248,9 @@ namespace Privitix.Protocols.Obex
 
                 m_status = (StatusCode)sr.ReadOneByte();
 
-                MemoryStream ms = new MemoryStream();
-                BigEndianBinaryWriter packetWriter = new BigEndianBinaryWriter(ms);
                 // Length covers the whole packet including this 3-byte prefix, so anything below 3
                 // is rejected.
-                UInt16 iMessageLen = Convert.ToUInt16(sr.readBigEndianUInt16());
+                UInt16 iMessageLen = sr.readBigEndianUInt16();
                 Header b;
                 Int64 iLenRead = 3;
 
@@ -302,7 +299,7 @@ namespace Privitix.Protocols.Obex
                         case Header.EOBODY:
                         case Header.WHO:
                         {
-                            len = Convert.ToUInt16(sr.readBigEndianUInt16());
+                            len = sr.readBigEndianUInt16();
                             checkHeaderLength(iLenRead, len, iMessageLen);
                             byte[] data = sr.ReadByteArray(len - 3);
                             AddHeader(b, data);
@@ -319,7 +316,7 @@ namespace Privitix.Protocols.Obex
                             }
                             // Unknown headers are skipped using their own length so decoding can
                             // continue past them.
-                            UInt16 skip = Convert.ToUInt16(sr.readBigEndianUInt16());
+                            UInt16 skip = sr.readBigEndianUInt16();
                             checkHeaderLength(iLenRead, skip, iMessageLen);
                             sr.ReadByteArray(skip - 3);
                             iLenRead += skip;

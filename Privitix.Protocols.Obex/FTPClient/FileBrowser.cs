@@ -103,7 +103,7 @@ namespace Privitix.Protocols.Obex.FTPClient
 				{
 					try
 					{
-						if (nodeData.Attributes["created"] != null) m_created = DateTime.ParseExact(nodeData.Attributes["created"].Value, sFormats, (IFormatProvider)System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault);
+						if (nodeData.Attributes["created"] != null) m_created = DateTime.ParseExact(nodeData.Attributes["created"].Value, sFormats, CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault);
 					}
 					catch
 					{
@@ -111,7 +111,7 @@ namespace Privitix.Protocols.Obex.FTPClient
 					}
 					try
 					{
-						if (nodeData.Attributes["modified"] != null) m_modified = DateTime.ParseExact(nodeData.Attributes["modified"].Value, sFormats, (IFormatProvider)System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault);
+						if (nodeData.Attributes["modified"] != null) m_modified = DateTime.ParseExact(nodeData.Attributes["modified"].Value, sFormats, CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault);
 					}
 					catch
 					{
@@ -119,7 +119,7 @@ namespace Privitix.Protocols.Obex.FTPClient
 					}
 					try
 					{
-						if (nodeData.Attributes["accessed"] != null) m_accessed = DateTime.ParseExact(nodeData.Attributes["accessed"].Value, sFormats, (IFormatProvider)System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault);
+						if (nodeData.Attributes["accessed"] != null) m_accessed = DateTime.ParseExact(nodeData.Attributes["accessed"].Value, sFormats, CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault);
 					}
 					catch
 					{

@@ -296,14 +296,12 @@ namespace Privitix.Protocols.AT
                         if (strCmd.Substring(startIndex, 2) == "\r\n")
                         {
                             int destEnd = startIndex - end;
-                            String strTrailing = strCmd.Substring(end, destEnd);
                             strCmd = strCmd.Remove(end, destEnd);
                         }
                     }
                     else if (end < strCmd.Length)
                     {
                         int destEnd = strCmd.Length - end;
-                        String strTrailing = strCmd.Substring(end, destEnd);
                         strCmd = strCmd.Remove(end, destEnd);
                     }
                 }

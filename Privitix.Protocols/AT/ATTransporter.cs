@@ -292,7 +292,6 @@ namespace Privitix.Protocols.AT
 						string[] result1 = new string[0];
 						try
 						{
-							result1 = new string[m_listResult.Count];
 							result1 = (string[])m_listResult.ToArray(typeof(string));
 						}
 						catch(Exception)
@@ -310,7 +309,6 @@ namespace Privitix.Protocols.AT
 						string[] result2 = new string[0];
 						try
 						{
-							result2 = new string[m_listResult.Count];
 							result2 = (string[])m_listResult.ToArray(typeof(string));
 						}
 						catch(Exception)
@@ -379,7 +377,6 @@ namespace Privitix.Protocols.AT
 								string[] result1 = new string[0];
 								try
 								{
-									result1 = new string[m_listResult.Count];
 									result1 = (string[])m_listResult.ToArray(typeof(string));
 								}
 								catch(Exception)
@@ -397,7 +394,6 @@ namespace Privitix.Protocols.AT
 								string[] result2 = new string[0];
 								try
 								{
-									result2 = new string[m_listResult.Count];
 									result2 = (string[])m_listResult.ToArray(typeof(string));
 								}
 								catch(Exception)
@@ -442,7 +438,6 @@ namespace Privitix.Protocols.AT
 				string[] result = new string[0];
 				try
 				{
-					result = new string[m_listResult.Count];
 					result = (string[])m_listResult.ToArray(typeof(string));
 				}
 				catch(Exception)
@@ -579,9 +574,7 @@ namespace Privitix.Protocols.AT
 				}
 			}
 			
-			ATCommand ATCommandInfoOther = new ATCommand();
-
-			return ATCommandInfoOther;
+			return new ATCommand();
 		}
 
 		/// <summary>
@@ -851,8 +844,7 @@ namespace Privitix.Protocols.AT
 
 			m_timeOutRead = true;
 
-			string[] result = new string[m_listResult.Count];
-			result = (string[])m_listResult.ToArray(typeof(string));
+			string[] result = (string[])m_listResult.ToArray(typeof(string));
 			string strResult = "";
 			for(int i = 0; i < result.Length; i++)
 			{
@@ -916,8 +908,8 @@ namespace Privitix.Protocols.AT
 		}
 
 		/// <summary>
-		/// Only closes the stream; the blocked Read in ExecuteATAsync then throws and reports
-		/// ReadTimeout. The joined text built here is not used.
+		/// Only closes the stream; the blocked Read in ExecuteAT then throws and reports
+		/// ReadTimeout.
 		/// </summary>
 		private void m_readTimeOut(object sender)
 		{
@@ -936,19 +928,6 @@ namespace Privitix.Protocols.AT
 			if(m_streamCurrent != null)
 			{
 				m_streamCurrent.Close();
-			}
-
-			string[] result = new string[m_listResult.Count];
-
-			if(m_listResult.Count > 0)
-			{
-				result = (string[])m_listResult.ToArray(typeof(string));
-			}
-			
-			string strResult = "";
-			for(int i = 0; i < result.Length; i++)
-			{
-				strResult = strResult + result[i];
 			}
 		}
 

@@ -268,7 +268,7 @@ namespace Privitix.Protocols.AT
                 {
                     // A read timeout on the port lands in the TimeoutException handler, which
                     // sends the callback null.
-                    countRead = m_serialPort.Read(readBuffer, 0, 256);
+                    countRead = m_serialPort.Read(readBuffer, 0, readBuffer.Length);
                     if (countRead > 0)
                     {
                         // Only when a message loop runs and the chunk does not end in '\n', up to
@@ -282,7 +282,7 @@ namespace Privitix.Protocols.AT
                                 // The count passed shrinks to the space left in the 256-byte
                                 // buffer, so the buffer cannot overflow. Only pending bytes are
                                 // read, so a line end that never comes does not block the read.
-                                int readMore = m_serialPort.BytesToRead > 0 ? m_serialPort.Read(readBuffer, countRead, 256 - countRead) : 0;
+                                int readMore = m_serialPort.BytesToRead > 0 ? m_serialPort.Read(readBuffer, countRead, readBuffer.Length - countRead) : 0;
                                 // The loop also stops once the port has nothing pending, even
                                 // without a trailing '\n'.
                                 restOfMessageFound = readBuffer[countRead + readMore - 1] == '\n' || m_serialPort.BytesToRead == 0;
@@ -292,7 +292,7 @@ namespace Privitix.Protocols.AT
                             // pending.
                             if (!restOfMessageFound && m_serialPort.BytesToRead > 0)
                             {
-                                int readMore = m_serialPort.Read(readBuffer, countRead, 256 - countRead);
+                                int readMore = m_serialPort.Read(readBuffer, countRead, readBuffer.Length - countRead);
                                 countRead += readMore;
                             }
                         }

@@ -284,12 +284,6 @@ namespace Privitix.Protocols.SMS
 				throw new SMSException(ErrorCodeType.NoConnection, SMSTextMessages.ErrorNoConnection);
 			}
 
-			if(m_ATTrans == null)
-			{
-				m_inOperation = false;
-				throw new SMSException(ErrorCodeType.NoConnection, SMSTextMessages.ErrorNoConnection);
-			}
-
 			try
 			{
 				strResult = m_ATTrans.ExecuteAT("AT+CPMS?");
@@ -351,8 +345,7 @@ namespace Privitix.Protocols.SMS
 		
 			// Throws FormatException if no digits were found; GetIndex catches the same case and
 			// returns an empty array instead.
-			int numOfMessages = int.Parse(strLength);
-			return numOfMessages;
+			return int.Parse(strLength);
 		}
 
 		//--------------------------------------------------------------------------
@@ -1269,7 +1262,7 @@ namespace Privitix.Protocols.SMS
 				m_inOperation = false;
 				throw new SMSException(
 					ErrorCodeType.TextAndBinaryUnsupported,
-					String.Format(SMSTextMessages.ErrorTextBinary));
+					SMSTextMessages.ErrorTextBinary);
 			}
 
 			bool blTextMode = false;
@@ -1440,7 +1433,7 @@ namespace Privitix.Protocols.SMS
 				try
 				{
 					// Character 26 (Ctrl-Z) ends the message body and tells the device to send.
-					strResultArray = m_ATTrans.ExecuteAT(messageText + ((char)(int)26).ToString());
+					strResultArray = m_ATTrans.ExecuteAT(messageText + ((char)26).ToString());
 				}
 				catch(ATException ex)
 				{
@@ -1614,7 +1607,7 @@ namespace Privitix.Protocols.SMS
 
 				try
 				{
-					strResultArray = m_ATTrans.ExecuteAT(strPDU + ((char)(int)26).ToString());
+					strResultArray = m_ATTrans.ExecuteAT(strPDU + ((char)26).ToString());
 				}
 				catch(ATException ex)
 				{
@@ -1748,11 +1741,9 @@ namespace Privitix.Protocols.SMS
 					strStatus += strMessage[index];
 				}
 
-				string strContent = strStatus;
-
 				string strNumber = "";
 
-				if(strContent == "REC READ")
+				if(strStatus == "REC READ")
 				{
 					message.Status = SMSStatus.Read;
 					// Skips the closing quote of the status plus comma and opening quote to reach
@@ -1801,7 +1792,7 @@ namespace Privitix.Protocols.SMS
 					// The body is taken from a fixed offset of 20 after the timestamp fields.
 					strNumber = strNumber.Substring(20, strNumber.Length - 20);
 				}
-				else if(strContent == "REC UNREAD")
+				else if(strStatus == "REC UNREAD")
 				{
 					message.Status = SMSStatus.Unread;
 					strNumber = strMessage.Substring(index + 3, strMessage.Length - (index + 3));
@@ -1844,7 +1835,7 @@ namespace Privitix.Protocols.SMS
 
 					strNumber = strNumber.Substring(indexBis + 1, strNumber.Length - (indexBis + 1));
 				}
-				else if(strContent == "STO SENT")
+				else if(strStatus == "STO SENT")
 				{
 					message.Status = SMSStatus.Sent;
 					strNumber = strMessage.Substring(index + 3, strMessage.Length - (index + 3));
@@ -1863,7 +1854,7 @@ namespace Privitix.Protocols.SMS
 					// Skips the closing quote and separators after the number to reach the body.
 					strNumber = strNumber.Substring(indexC + 4, strNumber.Length - (indexC + 4));
 				}
-				else if(strContent == "STO UNSENT")
+				else if(strStatus == "STO UNSENT")
 				{
 					message.Status = SMSStatus.Unsent;
 					strNumber = strMessage.Substring(index + 3, strMessage.Length - (index + 3));
@@ -2315,7 +2306,7 @@ namespace Privitix.Protocols.SMS
 			ArrayList binDataList = new ArrayList();
 			for(int i = 0; i < strCharMsg.Length; i++)
 			{
-				binDataList.Add((bool[])m_intToBit((int)strCharMsg[i], 8));
+				binDataList.Add(m_intToBit(strCharMsg[i], 8));
 			}
 			string strEncodedMessage = "";
 			int prevOctetCount = 0;
@@ -2366,7 +2357,6 @@ namespace Privitix.Protocols.SMS
 						octet1[j] = octet2[i];
 					}
 
-					m_binToInt(octet1);
 					strEncodedMessage += m_decToHexStr(m_binToInt(octet1), 1);
 					charInLoop++;
 					endBit++;
@@ -2444,8 +2434,7 @@ namespace Privitix.Protocols.SMS
 		private string m_decToHexStr(int data, int numBytes)
 		{
 			string formatStr = string.Format("X{0}", numBytes * 2);
-			string hexStr = data.ToString(formatStr);
-			return hexStr;
+			return data.ToString(formatStr);
 		}
 
 		//--------------------------------------------------------------------------
@@ -2560,7 +2549,6 @@ namespace Privitix.Protocols.SMS
 			}
 			else if(index != -1)
 			{
-				m_inOperation = false;
 				m_ATTrans.ExecuteATCompleted -=new ATEventHandler(this.DeleteMessageCompleted);
 				m_ATTrans.ExecuteATError -= new ATEventHandler(this.ExecuteError);
 				m_inOperation = false;
@@ -2771,7 +2759,7 @@ namespace Privitix.Protocols.SMS
 
 				m_qCmd = new Queue();
 				m_qCmd.Enqueue("AT+CMGS=" + strPDULength.ToString());
-				m_qCmd.Enqueue(strPDU + ((char)(int)26).ToString());
+				m_qCmd.Enqueue(strPDU + ((char)26).ToString());
 				m_ATTrans.ExecuteATAsync("AT+CSMS=0");
 			}
 			else if(indexCMGF != -1 && indexError != -1 && m_intCompleteCount < 3)
@@ -2782,7 +2770,7 @@ namespace Privitix.Protocols.SMS
 
 				m_qCmd = new Queue();
 				m_qCmd.Enqueue("AT+CMGS=\"" + message.Number.ToString() + "\",129");
-				m_qCmd.Enqueue(message.TextMessage + ((char)(int)26).ToString());
+				m_qCmd.Enqueue(message.TextMessage + ((char)26).ToString());
 				m_ATTrans.ExecuteATAsync("AT+CMGF=1");
 			}
 			else if(m_qCmd != null && indexError == -1 && m_qCmd.Count > 0)
