@@ -75,7 +75,7 @@ namespace Privitix.Protocols.SMS
 	}
 
 	/// <summary>
-	/// ErroCodeType enum class - States the different type of errors
+	/// ErrorCodeType enum class - States the different type of errors
 	/// possible during a SMS Reading or Sending session.
 	/// </summary>
 	public enum ErrorCodeType 

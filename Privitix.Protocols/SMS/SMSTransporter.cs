@@ -1666,9 +1666,9 @@ namespace Privitix.Protocols.SMS
 
 		//--------------------------------------------------------------------------
 		/// <summary>
-		/// Sends an SMS message synchronously.
-		/// The method doesn't return until the message has been sent
-		/// or an error occurs.
+		/// Starts sending an SMS message asynchronously.
+		/// The result arrives through the SMSMessageCompleted event
+		/// or the SMSSendMessageError event.
 		/// Fail to send; message is null.
 		/// </summary>
 		/// <param name="message">SMSMessage object.</param>
@@ -2458,8 +2458,8 @@ namespace Privitix.Protocols.SMS
 		//--------------------------------------------------------------------------
 
 		/// <summary>
-		/// Catches the event SMSCompleteMessage and compares the completed events 
-		/// with the SMSEvent in the queue m_qCmd.
+		/// Catches the ExecuteATCompleted event and starts the next command, from the
+		/// queue m_qCmd, that the completed one calls for.
 		/// </summary>
 		private void DeleteMessageCompleted(object sender, ATEventArgs e)
 		{
@@ -2561,8 +2561,8 @@ namespace Privitix.Protocols.SMS
 
 		//--------------------------------------------------------------------------
 		/// <summary>
-		/// Catches the event SMSCompleteMessage and compares the completed events 
-		/// with the SMSEvent in the queue m_qCmd.
+		/// Catches the ExecuteATCompleted event and starts the next command, from the
+		/// queue m_qCmd, that the completed one calls for.
 		/// </summary>
 		private void ReadMessageCompleted(object sender, ATEventArgs e)
 		{
@@ -2718,8 +2718,8 @@ namespace Privitix.Protocols.SMS
 
 		//--------------------------------------------------------------------------
 		/// <summary>
-		/// Catches the event SMSCompleteMessage and compares the completed events 
-		/// with the SMSEvent in the queue m_qCmd.
+		/// Catches the ExecuteATCompleted event and starts the next command, from the
+		/// queue m_qCmd, that the completed one calls for.
 		/// </summary>
 		private void ExecuteCompleted(object sender, ATEventArgs e)
 		{
@@ -2809,7 +2809,7 @@ namespace Privitix.Protocols.SMS
 
 		//--------------------------------------------------------------------------
 		/// <summary>
-		/// Catches the SmartPhoneError event.
+		/// Catches the ExecuteATError event.
 		/// </summary>
 		private void ExecuteError(object sender, ATEventArgs e)
 		{
@@ -2878,7 +2878,7 @@ namespace Privitix.Protocols.SMS
 		//--------------------------------------------------------------------------
 		/// <summary>
 		/// This method is called when the SMS message has
-		/// been completely sent.
+		/// been completely read.
 		/// </summary>
 		protected virtual void OnSMSReadMessageCompleted(SMSMessage message)
 		{
